@@ -161,14 +161,13 @@ namespace IXVEVO.JamServices.Libraries.Wpp
                     .ConfigureAwait(continueOnCapturedContext: false);
                 if (response.IsSuccessStatusCode)
                 {
-                    // Status is Found even when the list is empty or deserializes to null; an
-                    // empty list leaves EntityUri null, while a null list throws and is reported
-                    // as Failed by the catch.
-                    entityUriResponse.Status = EntityUriResponseStatus.Found;
+                    // An empty list means no such entity and is NotFound; a null list throws and
+                    // is reported as Failed by the catch.
                     var entities = JsonConvert.DeserializeObject<List<WppEntity>>(
                         await response.Content.ReadAsStringAsync()
                             .WithCancellation(cancellationToken)
                             .ConfigureAwait(continueOnCapturedContext: false));
+                    entityUriResponse.Status = entities.Count > 0 ? EntityUriResponseStatus.Found : EntityUriResponseStatus.NotFound;
                     entityUriResponse.EntityUri = entities.FirstOrDefault()?.EntityUri;
                     return entityUriResponse;
                 }

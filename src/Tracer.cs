@@ -119,9 +119,7 @@ namespace IXVEVO.JamServices.Libraries.Wpp
         /// <param name="level">The type or label associated with the log entry</param>
         private void WriteFormattedMessage(string msg, string level)
         {
-            // The level label is not written, so every level reaches the writer as the bare
-            // message and entries at different levels cannot be told apart in the output.
-            this.support.WriteLine(msg);
+            this.support.WriteLine($"{level} {this.hostName} {this.type}: {msg}");
         }
 
         /// <summary>

@@ -124,7 +124,7 @@ namespace IXVEVO.JamServices.Libraries.Wpp
             // the same proxy settings.
             this.jamServicesClient = jamServicesClient ?? new JamServicesClient(this.wppSettingsSource, this.httpClient);
             this.wppEntityCache = wppEntityCache ?? new WppEntityCache(this.wppSettingsSource, this.jamServicesClient);
-            this.wppInvalidCloudIdCache = wppInvalidCloudIdCache ?? new WppInvalidCloudIdCache(this.wppSettingsSource);
+            this.wppInvalidCloudIdCache = wppInvalidCloudIdCache ?? new WppInvalidCloudIdCache(this.wppSettingsSource, this.jamServicesClient);
         }
 
         /// <summary>
@@ -507,7 +507,7 @@ namespace IXVEVO.JamServices.Libraries.Wpp
                         var wppDeviceStatus = JsonConvert.DeserializeObject<WppDeviceStatus>(status);
                         if (wppDeviceStatus != null)
                         {
-                            if (wppDeviceStatus.ConnectionState == DeviceConnectionState.online)
+                            if (wppDeviceStatus.ConnectionState == WppDeviceConnectionState.Online)
                             {
                                 WppClient.Tracer.InfoMsg($"et=WPP4.5.2, msg=device online, wppDeviceState=online, wppDeviceLastSeen={wppDeviceStatus.LastSeenTime}, wppCloudId={cloudId}");
                                 return new HttpResponseMessage()
