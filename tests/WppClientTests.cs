@@ -106,12 +106,14 @@ public class WppClientTests(StandInFixture relay)
 
         Assert.Equal((HttpStatusCode.NotFound, 1), (first.StatusCode, firstSends));
         Assert.Equal((HttpStatusCode.NotFound, 0), (second.StatusCode, secondSends));
-        for (var wait = 0; wait < 50 && (await relay.Client.GetEntityUriResponse("device_status_v2", "printer-3", relay.Auth, default)).Status != EntityUriResponseStatus.NotFound; wait++)
+        var status = EntityUriResponseStatus.Found;
+        for (var wait = 0; wait < 50 && status != EntityUriResponseStatus.NotFound; wait++)
         {
             await Task.Delay(100);
+            status = (await relay.Client.GetEntityUriResponse("device_status_v2", "printer-3", relay.Auth, default)).Status;
         }
 
-        Assert.Equal(EntityUriResponseStatus.NotFound, (await relay.Client.GetEntityUriResponse("device_status_v2", "printer-3", relay.Auth, default)).Status);
+        Assert.Equal(EntityUriResponseStatus.NotFound, status);
     }
 
     [Fact]
