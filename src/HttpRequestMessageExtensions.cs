@@ -225,7 +225,7 @@ namespace IXVEVO.JamServices.Libraries.Wpp
                 var headerString = Encoding.UTF8.GetString(headerByteArray, 0, headerByteArray.Length);
                 // Key and value are split at the first ": "; lines without that sequence, such as
                 // the status line, are ignored.
-                Regex headerRegex = new Regex(@"^(?<headerKey>.*): (?<headerValue>.*)$", RegexOptions.IgnoreCase);
+                Regex headerRegex = new Regex(@"^(?<headerKey>.*?): (?<headerValue>.*)$", RegexOptions.IgnoreCase);
 
                 foreach (string header in headerString.Replace("\r", "").Split('\n'))
                 {
@@ -234,25 +234,24 @@ namespace IXVEVO.JamServices.Libraries.Wpp
                         var matches = headerRegex.Matches(header);
                         var headerKey = matches[0].Groups["headerKey"].Value;
                         var headerValue = matches[0].Groups["headerValue"].Value;
-                        // The match is case-sensitive, so a key in other casing goes to the
-                        // default branch and is added to the response headers.
-                        switch (headerKey)
+                        // Header names are matched in any casing.
+                        switch (headerKey.ToLowerInvariant())
                         {
-                            case "Content-Length":
+                            case "content-length":
                                 // this header is already set by .Net
                                 break;
                             // These names belong to the content header collection; adding them to
                             // the response headers would throw.
-                            case "Allow":
-                            case "Content-Disposition":
-                            case "Content-Encoding":
-                            case "Content-Language":
-                            case "Content-Location":
-                            case "Content-MD5":
-                            case "Content-Range":
-                            case "Content-Type":
-                            case "Expires":
-                            case "Last-Modified":
+                            case "allow":
+                            case "content-disposition":
+                            case "content-encoding":
+                            case "content-language":
+                            case "content-location":
+                            case "content-md5":
+                            case "content-range":
+                            case "content-type":
+                            case "expires":
+                            case "last-modified":
                                 try
                                 {
                                     contentHeaders.Add(headerKey, headerValue);
@@ -263,7 +262,7 @@ namespace IXVEVO.JamServices.Libraries.Wpp
                                 }
 
                                 break;
-                            case "Date":
+                            case "date":
                                 try
                                 {
                                     // Rewrites a value like "Mon, 01 Jan 2001 00:00:00 GMT+02:00"
@@ -284,7 +283,7 @@ namespace IXVEVO.JamServices.Libraries.Wpp
                                 }
 
                                 break;
-                            case "ETag":
+                            case "etag":
                                 try
                                 {
                                     // EntityTagHeaderValue requires a quoted tag, so unquoted
@@ -304,7 +303,7 @@ namespace IXVEVO.JamServices.Libraries.Wpp
                                 }
 
                                 break;
-                            case "Location":
+                            case "location":
                                 // A value that cannot be parsed leaves Location as null instead of
                                 // failing the whole response.
                                 responseHeaders.Location = ParseLocationHeaderValue(headerValue);

@@ -379,6 +379,9 @@ namespace IXVEVO.JamServices.Libraries.Wpp
                             default:
                                 break;
                         }
+
+                        // Only a retried response gets here; it is released before the next pass.
+                        httpResponseMessage.Dispose();
                     }
                     catch (OperationCanceledException)
                     {
@@ -502,6 +505,8 @@ namespace IXVEVO.JamServices.Libraries.Wpp
                     // ReadAsStringAsync takes no token, so WithCancellation lets the caller stop
                     // waiting for the body.
                     var status = await response.Content.ReadAsStringAsync().WithCancellation(cancellationToken);
+                    // Only the body is used from here on, so the service's response is released.
+                    response.Dispose();
                     if (!String.IsNullOrEmpty(status))
                     {
                         var wppDeviceStatus = JsonConvert.DeserializeObject<WppDeviceStatus>(status);

@@ -24,6 +24,9 @@ public class RuleTests
         Assert.Equal("\"abc\"", response.Headers.ETag!.Tag);
         Assert.Equal(new Uri("/jobs/7", UriKind.Relative), response.Headers.Location);
         Assert.Equal("body", await response.Content.ReadAsStringAsync());
+
+        using var lowercase = await FromDevice("HTTP/1.1 200 OK\ncontent-type: text/plain\n\n");
+        Assert.Equal("text/plain", lowercase.Content.Headers.ContentType!.MediaType);
     }
 
     [Fact]
