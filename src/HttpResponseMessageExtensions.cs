@@ -15,12 +15,12 @@ namespace IXVEVO.JamServices.Libraries.Wpp
     /// <summary>
     /// Extension for HTTP Response Message
     /// </summary>
-    internal static class HttpRequestMessageExtensions
+    internal static class HttpResponseMessageExtensions
     {
         /// <summary>
         /// The tracer.
         /// </summary>
-        private static readonly ITracer Tracer = InstrumentationFactory.CreateTracer(typeof(HttpRequestMessageExtensions));
+        private static readonly ITracer Tracer = InstrumentationFactory.CreateTracer(typeof(HttpResponseMessageExtensions));
 
         /// <summary>
         /// Get internal error core from response content
@@ -161,7 +161,7 @@ namespace IXVEVO.JamServices.Libraries.Wpp
                 HttpResponseMessage httpResponse = new HttpResponseMessage() { StatusCode = requestData.DeviceStatusCode ?? HttpStatusCode.InternalServerError, Content = byteArrayContent };
 
                 // Parse headers
-                HttpRequestMessageExtensions.GetHeaders(headers, httpResponse.Headers, httpResponse.Content.Headers);
+                HttpResponseMessageExtensions.GetHeaders(headers, httpResponse.Headers, httpResponse.Content.Headers);
 
                 return httpResponse;
             }
