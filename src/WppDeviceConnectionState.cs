@@ -1,3 +1,5 @@
+using System.Runtime.Serialization;
+
 namespace IXVEVO.JamServices.Libraries.Wpp
 {
     internal enum WppDeviceConnectionState
@@ -5,10 +7,10 @@ namespace IXVEVO.JamServices.Libraries.Wpp
         /// <summary>
         /// The attribute holds the text the service uses for each state.
         /// </summary>
-        [WppApiEnum("online")]
+        [EnumMember(Value = "online")]
         Online,
 
-        [WppApiEnum("offline")]
+        [EnumMember(Value = "offline")]
         Offline,
     }
 }
