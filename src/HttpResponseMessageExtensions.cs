@@ -10,7 +10,6 @@ namespace IXVEVO.JamServices.Libraries.Wpp
     using System.Threading;
     using System.Threading.Tasks;
     using Newtonsoft.Json;
-    using Libraries.Wpp;
 
     /// <summary>
     /// Extension for HTTP Response Message
@@ -161,7 +160,7 @@ namespace IXVEVO.JamServices.Libraries.Wpp
                 HttpResponseMessage httpResponse = new HttpResponseMessage() { StatusCode = requestData.DeviceStatusCode ?? HttpStatusCode.InternalServerError, Content = byteArrayContent };
 
                 // Parse headers
-                HttpResponseMessageExtensions.GetHeaders(headers, httpResponse.Headers, httpResponse.Content.Headers);
+                GetHeaders(headers, httpResponse.Headers, httpResponse.Content.Headers);
 
                 return httpResponse;
             }
@@ -290,7 +289,7 @@ namespace IXVEVO.JamServices.Libraries.Wpp
                                     // values are wrapped in quotes.
                                     if (headerValue.StartsWith("\"") && headerValue.EndsWith("\""))
                                     {
-                                        responseHeaders.ETag = new EntityTagHeaderValue(headerValue + string.Empty);
+                                        responseHeaders.ETag = new EntityTagHeaderValue(headerValue);
                                     }
                                     else
                                     {

@@ -88,8 +88,7 @@ namespace IXVEVO.JamServices.Libraries.Wpp
                         .ConfigureAwait(continueOnCapturedContext: false);
 
                     // A success response with a "null" JSON body also yields default(T) here.
-                    T value = JsonConvert.DeserializeObject<T>(content);
-                    return value;
+                    return JsonConvert.DeserializeObject<T>(content);
                 }
             }
             catch (OperationCanceledException)

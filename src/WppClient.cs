@@ -134,13 +134,11 @@ namespace IXVEVO.JamServices.Libraries.Wpp
         /// </summary>
         private async Task<WppToken> GetWppTokenInternal(IWppAuthSettings authSettings, CancellationToken cancellationToken)
         {
-            WppToken wppToken;
             lock (wppTokenLock)
             {
                 if (_wppToken.IsValid)
                 {
-                    wppToken = _wppToken;
-                    return wppToken;
+                    return _wppToken;
                 }
             }
 
@@ -149,10 +147,9 @@ namespace IXVEVO.JamServices.Libraries.Wpp
             lock (wppTokenLock)
             {
                 _wppToken = serviceToken;
-                wppToken = _wppToken;
             }
 
-            return wppToken;
+            return serviceToken;
         }
 
         /// <summary>
@@ -161,13 +158,11 @@ namespace IXVEVO.JamServices.Libraries.Wpp
         /// </summary>
         private async Task<WppAccessToken> GetWppAccessTokenInternal(IWppAuthSettings authSettings, CancellationToken cancellationToken)
         {
-            WppAccessToken wppAccessToken;
             lock (wppAccessTokenLock)
             {
                 if (_wppAccessToken.IsValid)
                 {
-                    wppAccessToken = _wppAccessToken;
-                    return wppAccessToken;
+                    return _wppAccessToken;
                 }
             }
 
@@ -180,10 +175,9 @@ namespace IXVEVO.JamServices.Libraries.Wpp
                 // before the service's real expiry. This means a token that is about to lapse is
                 // not handed out.
                 _wppAccessToken.ExpirationDate -= WppAccessToken.ExpiryBuffer;
-                wppAccessToken = _wppAccessToken;
             }
 
-            return wppAccessToken;
+            return serviceToken;
         }
 
         /// <summary>
@@ -201,8 +195,7 @@ namespace IXVEVO.JamServices.Libraries.Wpp
         private async Task<HttpRequestMessage> CreateAuthenticatedDeviceStatusRequestAsync(Uri wppApi, IWppAuthSettings authSettings, CancellationToken cancellationToken)
         {
             var wppToken = await this.GetWppTokenInternal(authSettings, cancellationToken);
-            var request = this.CreateAuthenticatedDeviceStatusRequest(wppApi, wppToken, cancellationToken);
-            return request;
+            return this.CreateAuthenticatedDeviceStatusRequest(wppApi, wppToken, cancellationToken);
         }
 
         private HttpRequestMessage CreateAuthenticatedDeviceStatusRequest(Uri wppApi, WppToken token, CancellationToken cancellationToken)
@@ -484,8 +477,7 @@ namespace IXVEVO.JamServices.Libraries.Wpp
         {
             using (var request = this.CreateAuthenticatedDeviceStatusRequest(statusUri, token, cancellationToken))
             {
-                var response = await this.PingAsync(cloudId, request, cancellationToken);
-                return response;
+                return await this.PingAsync(cloudId, request, cancellationToken);
             }
         }
 
@@ -514,7 +506,7 @@ namespace IXVEVO.JamServices.Libraries.Wpp
                         {
                             if (wppDeviceStatus.ConnectionState == WppDeviceConnectionState.Online)
                             {
-                                WppClient.Tracer.InfoMsg($"et=WPP4.5.2, msg=device online, wppDeviceState=online, wppDeviceLastSeen={wppDeviceStatus.LastSeenTime}, wppCloudId={cloudId}");
+                                Tracer.InfoMsg($"et=WPP4.5.2, msg=device online, wppDeviceState=online, wppDeviceLastSeen={wppDeviceStatus.LastSeenTime}, wppCloudId={cloudId}");
                                 return new HttpResponseMessage()
                                 {
                                     Content = new StringContent(status, Encoding.UTF8, "application/json"),
@@ -523,7 +515,7 @@ namespace IXVEVO.JamServices.Libraries.Wpp
                             }
                             else
                             {
-                                WppClient.Tracer.InfoMsg($"et=WPP4.5.2, msg=device offline, wppDeviceState=offline, wppDeviceLastSeen={wppDeviceStatus.LastSeenTime}, wppCloudId={cloudId}");
+                                Tracer.InfoMsg($"et=WPP4.5.2, msg=device offline, wppDeviceState=offline, wppDeviceLastSeen={wppDeviceStatus.LastSeenTime}, wppCloudId={cloudId}");
                                 return new HttpResponseMessage()
                                 {
                                     Content = new StringContent(status, Encoding.UTF8, "application/json"),
@@ -533,17 +525,17 @@ namespace IXVEVO.JamServices.Libraries.Wpp
                         }
                         else
                         {
-                            WppClient.Tracer.WarningMsg("et=WPP4.5.2, msg=wppDeviceStatus null");
+                            Tracer.WarningMsg("et=WPP4.5.2, msg=wppDeviceStatus null");
                         }
                     }
                     else
                     {
-                        WppClient.Tracer.WarningMsg("et=WPP4.5.2, msg=stringContent null");
+                        Tracer.WarningMsg("et=WPP4.5.2, msg=stringContent null");
                     }
                 }
                 else
                 {
-                    WppClient.Tracer.InfoMsg($"et=WPP4.5.2, msg=device error pinging status={response.StatusCode}, wppCloudId={cloudId}");
+                    Tracer.InfoMsg($"et=WPP4.5.2, msg=device error pinging status={response.StatusCode}, wppCloudId={cloudId}");
                     // The service's own response is returned here, so the caller owns it and must
                     // dispose it.
                     return response;
@@ -551,7 +543,7 @@ namespace IXVEVO.JamServices.Libraries.Wpp
             }
             catch (Exception exception)
             {
-                WppClient.Tracer.WarningMsg(
+                Tracer.WarningMsg(
                     $"et=WPP4.5.2, Exception getting device status wppCloudId={cloudId}, msg={exception.Message}, url={request?.RequestUri?.PathAndQuery ?? "null"}");
             }
             return new HttpResponseMessage(HttpStatusCode.InternalServerError);
@@ -600,14 +592,12 @@ namespace IXVEVO.JamServices.Libraries.Wpp
                 ResourceHost = null
             };
 
-            var response = await wppEntityCache.GetWppUriResponseAsync(
+            return await wppEntityCache.GetWppUriResponseAsync(
                 entityType,
                 cloudId,
                 wppRequestData,
                 authSettings,
                 cancellationToken);
-
-            return response;
         }
 
         /// <summary>
