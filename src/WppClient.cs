@@ -392,11 +392,11 @@ namespace IXVEVO.JamServices.Libraries.Wpp
 
                 // No delay follows the last pass, because the loop condition below uses the same
                 // test. Task.Delay honours the token, so cancelling during the wait throws here.
-                if (requestData.Attempts <= this.RetryMaxAttemps())
+                if (requestData.Attempts <= this.RetryMaxAttempts())
                 {
                     await Task.Delay(RetryDelay(requestData.Attempts), cancellationToken);
                 }
-            } while (requestData.Attempts <= this.RetryMaxAttemps());
+            } while (requestData.Attempts <= this.RetryMaxAttempts());
 
             // When retries run out, the result is reported as 404 regardless of the last status
             // the server returned.
@@ -664,7 +664,7 @@ namespace IXVEVO.JamServices.Libraries.Wpp
         /// <summary>
         /// With a policy, its length sets the number of retries, and WppRetries is ignored.
         /// </summary>
-        private int RetryMaxAttemps()
+        private int RetryMaxAttempts()
         {
             if (wppSettingsSource.WppRetryPolicy == null)
             {
